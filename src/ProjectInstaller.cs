@@ -1,0 +1,11 @@
+namespace VerbaPadWinSrv
+{
+    [System.ComponentModel.RunInstaller(true)]
+    public partial class ProjectInstaller : System.Configuration.Install.Installer
+    {
+        public ProjectInstaller()
+        {
+            InitializeComponent();
+        }
+    }
+}
