@@ -1,0 +1,12 @@
+using VerbaPadWinSrv;
+
+namespace VerbaPadService
+{
+    public class VerbaPadSrv : IVerbaPadService
+    {
+        public string GetServerBasePath()
+        {
+            return MainMod.GetServerBasePath();
+        }
+    }
+}
