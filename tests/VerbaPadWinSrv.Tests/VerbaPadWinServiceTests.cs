@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.ServiceModel;
@@ -36,9 +37,9 @@ namespace VerbaPadWinSrv.Tests
 
         private static int WriteServiceConfig(string filePath)
         {
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             WriteConfig("<HostName>localhost</HostName><PortNumber>" + port + "</PortNumber><FilePath>" + filePath + "</FilePath>");
             return port;
