@@ -88,8 +88,14 @@ namespace VerbaPadWinSrv.Tests
                 }
                 Assert.Equal("/srv/verbapad-mono-service-test", answer);
 
-                Process.Start("kill", "-TERM " + process.Id).WaitForExit();
-                Assert.True(process.WaitForExit(10000));
+                // mono-service sets up its SIGTERM handler only once OnStart has returned, so an early
+                // SIGTERM may be lost: send it again until the service has stopped.
+                for (int i = 0; !process.HasExited && i < 20; i++)
+                {
+                    Process.Start("kill", "-TERM " + process.Id).WaitForExit();
+                    process.WaitForExit(500);
+                }
+                Assert.True(process.HasExited);
                 Assert.Throws<SocketException>(() => new TcpClient("localhost", port));
             }
             finally
