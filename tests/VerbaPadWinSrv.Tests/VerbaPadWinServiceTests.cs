@@ -8,12 +8,11 @@ using System.Reflection;
 using System.ServiceModel;
 using System.ServiceProcess;
 using VerbaPadService;
-using VerbaPadWinSrv;
 using Xunit;
 
 namespace VerbaPadWinSrv.Tests
 {
-    // Both tests write the one settings file that MainMod.ReadConfigura reads, so they share a class
+    // These tests write the one settings file that MainMod.ReadConfigura reads, so they share a class
     // and never run in parallel; the file that was there before is put back after each test.
     public class VerbaPadWinServiceTests : IDisposable
     {
