@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 
@@ -86,10 +87,11 @@ namespace VerbaPadWinSrv
 
             }
 
+            XmlTextReader reader = null;
             try
             {
 
-                XmlTextReader reader = new XmlTextReader(String.Format(@"{0}\VerbaPadServiceConfig.xml", diraux.FullName));
+                reader = new XmlTextReader(String.Format(@"{0}\VerbaPadServiceConfig.xml", diraux.FullName));
                 reader.XmlResolver = null;
                 string nodevalue = "";
                 string empresavalue = "";
@@ -141,11 +143,13 @@ namespace VerbaPadWinSrv
 
 
                 }
-
-                reader.Close();
             }
             catch (Exception e)
             {
+            }
+            finally
+            {
+                if (reader != null) reader.Close();
             }
 
             return result;
@@ -259,10 +263,10 @@ namespace VerbaPadWinSrv
 
             decpart = valor - valr;
             if (decpart == 0.5){ 
-                valor = valor + 0.000000000001;
+                valor = valor + Math.Sign(valor) * 0.000000000001;
             }
 
-            intpart = Math.Round(valor, decimais);
+            intpart = Math.Round(valor, decimais, MidpointRounding.AwayFromZero);
 
             return intpart;
 
@@ -301,7 +305,7 @@ namespace VerbaPadWinSrv
             intpart = System.Convert.ToString(curVal - Math.Floor(curVal)).Trim(); //separa a parte decimal
             decpart = intpart.Substring(2, numcdec); //separa os decimais
 
-            novodbl = System.Convert.ToDouble(decpart.Substring(0, CasasDec1));
+            novodbl = System.Convert.ToDouble("0" + decpart.Substring(0, CasasDec1));
             novodbl1 = System.Convert.ToDouble(decpart.Substring(CasasDec1, numcdec - CasasDec1));
 
             intpart = slooping;
@@ -328,8 +332,8 @@ namespace VerbaPadWinSrv
                 }
                 else if (Tipo1 == 2) // para baixo
                 {
-                    saux = String.Format("{0}.{1}", intpart, novodbl.ToString().Trim());
-                    return Convert.ToDouble(saux);
+                    saux = String.Format("{0}.{1}", intpart, novodbl.ToString().Trim().PadLeft(CasasDec1, '0'));
+                    return Convert.ToDouble(saux, CultureInfo.InvariantCulture);
                 }
                 else if (Tipo1 == 3) //mid
                 {
@@ -338,22 +342,22 @@ namespace VerbaPadWinSrv
                     if (novodbl1 > 0)
                     {
                         novodbl = novodbl + 1;
-                        if (Convert.ToDouble(Right_String(dec1str, CasasDec1)) == 0)
+                        if (Convert.ToDouble(Right_String(novodbl.ToString().PadLeft(CasasDec1, '0'), CasasDec1)) == 0)
                         {
                             novodbl = 0;
                             saux = String.Format("{0}.{1}", (Convert.ToDouble(intpart) + 1), novodbl);
-                            return Convert.ToDouble(saux);
+                            return Convert.ToDouble(saux, CultureInfo.InvariantCulture);
                         }
                     }
 
-                    saux = String.Format("{0}.{1}", Convert.ToDouble(intpart), novodbl);
-                    return Convert.ToDouble(saux);
+                    saux = String.Format("{0}.{1}", Convert.ToDouble(intpart), novodbl.ToString().PadLeft(CasasDec1, '0'));
+                    return Convert.ToDouble(saux, CultureInfo.InvariantCulture);
                 }
                 else //Normal
                 {
 
-                    saux = String.Format("{0}.{1}", Convert.ToDouble(intpart), novodbl);
-                    return Convert.ToDouble(saux);
+                    saux = String.Format("{0}.{1}", Convert.ToDouble(intpart), novodbl.ToString().PadLeft(CasasDec1, '0'));
+                    return Convert.ToDouble(saux, CultureInfo.InvariantCulture);
                 }
 
             }
@@ -373,7 +377,7 @@ namespace VerbaPadWinSrv
                 else if (Tipo1 == 2) // para baixo
                 {
                     saux = String.Format("{0}.{1}", intpart, decpart.Substring(0, CasasDec1));
-                    return Convert.ToDouble(saux);
+                    return Convert.ToDouble(saux, CultureInfo.InvariantCulture);
                 }
                 else if (Tipo1 == 3) //mid
                 {
@@ -381,19 +385,19 @@ namespace VerbaPadWinSrv
                     if (novodbl1 > 0)
                     {
                         saux = String.Format("{0}.{1}", intpart, novodbl);
-                        return Convert.ToDouble(saux + "1");
+                        return Convert.ToDouble(saux + "1", CultureInfo.InvariantCulture);
                     }
                     else
                     {
                         saux = String.Format("{0}.{1}", intpart, novodbl);
-                        return Convert.ToDouble(saux);
+                        return Convert.ToDouble(saux, CultureInfo.InvariantCulture);
                     }
                 }
                 else //Normal
                 {
 
                     saux = String.Format("{0}.{1}", intpart, novodbl);
-                    return Convert.ToDouble(saux);
+                    return Convert.ToDouble(saux, CultureInfo.InvariantCulture);
                 }
             }
 

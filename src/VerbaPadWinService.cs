@@ -93,6 +93,10 @@ namespace VerbaPadWinSrv
 
         protected override void OnStop()
         {
+            if (host != null && host.State == CommunicationState.Opened)
+            {
+                host.Close();
+            }
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -7,6 +8,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.ServiceModel;
 using System.ServiceProcess;
+using System.Threading;
 using VerbaPadService;
 using Xunit;
 
@@ -83,7 +85,7 @@ namespace VerbaPadWinSrv.Tests
                 for (int i = 0; answer == null && i < 50; i++)
                 {
                     try { answer = CallGetServerBasePath(port); }
-                    catch (EndpointNotFoundException) { System.Threading.Thread.Sleep(200); }
+                    catch (EndpointNotFoundException) { Thread.Sleep(200); }
                 }
                 Assert.Equal("/srv/verbapad-mono-service-test", answer);
 
@@ -113,6 +115,21 @@ namespace VerbaPadWinSrv.Tests
             Assert.Equal("somehost", MainMod.ReadConfigura("HOSTNAME"));
             Assert.Equal("/srv/files", MainMod.GetServerBasePath());
             Assert.Equal("", MainMod.ReadConfigura("PortNumber"));
+        }
+
+        [Fact]
+        public void ArredondaValKeepsTheDecimalsAskedFor()
+        {
+            Assert.Equal(1.0, MainMod.ArredondaVal(1.2, 0, 0));
+            Assert.Equal(1.05, MainMod.ArredondaVal(1.052, 2, 0));
+            Assert.Equal(1.24, MainMod.ArredondaVal(1.234, 2, 3));
+            Assert.Equal(1.06, MainMod.ArredondaVal(1.054, 2, 3));
+            Assert.Equal(2.0, MainMod.ArredondaVal(1.996, 2, 3));
+
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-PT");
+            try { Assert.Equal(1.23, MainMod.ArredondaVal(1.234, 2, 2)); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
 
         [Fact]
