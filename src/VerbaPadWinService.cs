@@ -57,10 +57,10 @@ namespace VerbaPadWinSrv
             quota.MaxDepth = int.MaxValue;
             quota.MaxNameTableCharCount = int.MaxValue;
 
-            basicHttpBinding.GetType().GetProperty("ReaderQuotas").SetValue(basicHttpBinding, quota, null);
+            basicHttpBinding.ReaderQuotas = quota;
 
             basicHttpBinding.MaxBufferSize = int.MaxValue;
-            basicHttpBinding.MaxReceivedMessageSize = 2147483647;
+            basicHttpBinding.MaxReceivedMessageSize = int.MaxValue;
             basicHttpBinding.MaxBufferPoolSize = long.MaxValue;
             basicHttpBinding.SendTimeout = new TimeSpan(10, 0, 0); //10 hours  
             basicHttpBinding.ReceiveTimeout = new TimeSpan(10, 0, 0); //10 hours
