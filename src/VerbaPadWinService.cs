@@ -30,18 +30,11 @@ namespace VerbaPadWinSrv
          
             string hostname = MainMod.ReadConfigura("HostName");
             string portnumber = MainMod.ReadConfigura("portnumber");
-            string sUrl1;
-            Uri uri;
-            sUrl1 = string.Format("http://{0}:{1}/VerbaPadService", hostname, portnumber);
-            uri = new Uri(sUrl1);
+            Uri uri = new Uri(string.Format("http://{0}:{1}/VerbaPadService", hostname, portnumber));
 
 
             host = new ServiceHost(typeof(VerbaPadService.VerbaPadSrv), uri);
             host.Description.Namespace = "http://pt.jalridor.verba/verbapadservice";
-
-            System.ServiceModel.Description.ContractDescription cdesc =
-                    new System.ServiceModel.Description.ContractDescription("VerbaPadSrv.VerbaPadSrv");
-            cdesc.Namespace = "http://pt.jalridor.verba/verbapadservice";
 
             System.ServiceModel.Description.ServiceMetadataBehavior smb;
             smb = new System.ServiceModel.Description.ServiceMetadataBehavior();
@@ -85,7 +78,6 @@ namespace VerbaPadWinSrv
             }
             catch (Exception ex)
             {
-                string st = "";
             }
 
             host.Open();
