@@ -42,7 +42,6 @@ namespace VerbaPadWinSrv
             nodename = nodename.ToLower();
 
             string result = "";
-            string str = "";
 
             DirectoryInfo dirbase = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
             DirectoryInfo diraux = null;
@@ -62,7 +61,6 @@ namespace VerbaPadWinSrv
                 if (dirverba == null)
                 {
                     dirverba = dirbase.CreateSubdirectory("Jalridor");
-                    str = dirverba.FullName;
                 }
 
                 ds = dirverba.GetDirectories();
@@ -78,9 +76,6 @@ namespace VerbaPadWinSrv
                 {
                     diraux = dirverba.CreateSubdirectory("VerbaPadService");
                 }
-
-
-                str = diraux.FullName;
             }
             catch
             {
@@ -93,8 +88,8 @@ namespace VerbaPadWinSrv
 
                 reader = new XmlTextReader(String.Format(@"{0}\VerbaPadServiceConfig.xml", diraux.FullName));
                 reader.XmlResolver = null;
-                string nodevalue = "";
-                string empresavalue = "";
+                string elementname = "";
+                string textvalue = "";
                 bool hasname = false;
                 bool hasvalue = false;
 
@@ -106,22 +101,22 @@ namespace VerbaPadWinSrv
                         {
                             case XmlNodeType.Element:
                                 hasname = true;
-                                nodevalue = reader.Name.ToLower();
+                                elementname = reader.Name.ToLower();
 
                                 break;
                             case XmlNodeType.Text:
                                 hasvalue = true;
-                                empresavalue = reader.Value;
+                                textvalue = reader.Value;
 
                                 break;
 
                         }
 
-                        if (nodevalue == nodename)
+                        if (elementname == nodename)
                         {
                             if (hasvalue)
                             {
-                                result = empresavalue;
+                                result = textvalue;
                                 break; //sai do laço
                             }
 
@@ -137,8 +132,8 @@ namespace VerbaPadWinSrv
                         //limpa variaveis pra uma proxima passada...
                         hasname = false;
                         hasvalue = false;
-                        nodevalue = "";
-                        empresavalue = "";
+                        elementname = "";
+                        textvalue = "";
                     }
 
 
