@@ -274,7 +274,7 @@ namespace VerbaPadWinSrv
             Double novodbl = 0;
             Double novodbl1 = 0;
 
-            string slooping = "";
+            string intstr = "";
             string saux = "";
 
             int CasasDec1 = drint(CasasDec);
@@ -285,11 +285,11 @@ namespace VerbaPadWinSrv
                 return curVal;
             }
 
-            slooping = System.Convert.ToString(Math.Floor(curVal)).Trim();
+            intstr = System.Convert.ToString(Math.Floor(curVal)).Trim();
             saux = System.Convert.ToString(curVal).Trim();
 
 
-            numcdec = saux.Length - slooping.Length - 1; //verifica se tem decimais
+            numcdec = saux.Length - intstr.Length - 1; //verifica se tem decimais
 
             if (CasasDec1 > numcdec) CasasDec1 = numcdec;
 
@@ -303,14 +303,7 @@ namespace VerbaPadWinSrv
             novodbl = System.Convert.ToDouble("0" + decpart.Substring(0, CasasDec1));
             novodbl1 = System.Convert.ToDouble(decpart.Substring(CasasDec1, numcdec - CasasDec1));
 
-            intpart = slooping;
-
-            string casasstr;
-            string dec1str;
-
-
-            casasstr = novodbl.ToString();
-            dec1str = novodbl1.ToString();
+            intpart = intstr;
 
             if (CasasDec1 > 0)
             {
